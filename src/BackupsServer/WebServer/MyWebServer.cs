@@ -237,7 +237,7 @@ namespace BackupsServer.WebServer
             }
             else
             {
-                FolderPath = MainForm.CFfilePath + "\\" + FolderPath;
+                FolderPath = MainForm.CFfilePath + Path.DirectorySeparatorChar + FolderPath;
             }
             FolderAuthEntity folderAuthEntity = GetFolderAuth(userEntity, _FolderId, _FolderAuth);
             folderAuthEntities.Add(folderAuthEntity);
@@ -270,7 +270,7 @@ namespace BackupsServer.WebServer
             foreach (var dir in dirs)
             {
                 DirectoryInfo directoryInfo = new DirectoryInfo(dir);
-                FolderId = ValtaRix.String_Encrypt(directoryInfo.FullName.Replace(MainForm.CFfilePath + "\\", ""), "CHANGEME");
+                FolderId = ValtaRix.String_Encrypt(directoryInfo.FullName.Replace(MainForm.CFfilePath + Path.DirectorySeparatorChar, ""), "CHANGEME");
 
                 FolderAuthEntity folderAuthEntity = GetFolderAuth(userEntity, FolderId, _FolderAuth);
 
@@ -877,7 +877,7 @@ namespace BackupsServer.WebServer
                 DirectoryInfo di = new DirectoryInfo(dir);
                 FolderOrFile FileInfo = new FolderOrFile();
                 // 组装文件ID
-                FileInfo.id = ValtaRix.String_Encrypt(di.FullName.Replace(MainForm.CFfilePath + "\\", ""), "CHANGEME");
+                FileInfo.id = ValtaRix.String_Encrypt(di.FullName.Replace(MainForm.CFfilePath + Path.DirectorySeparatorChar, ""), "CHANGEME");
                 FileInfo.name = di.Name;
                 // 如果是文件夹，返回true
                 FileInfo.isDir = true;
@@ -902,7 +902,7 @@ namespace BackupsServer.WebServer
                     FileInfo di = new FileInfo(file);
                     FolderOrFile FileInfo = new FolderOrFile();
                     // 组装文件ID
-                    FileInfo.id = ValtaRix.String_Encrypt(di.FullName.Replace(MainForm.CFfilePath + "\\", ""), "CHANGEME");
+                    FileInfo.id = ValtaRix.String_Encrypt(di.FullName.Replace(MainForm.CFfilePath + Path.DirectorySeparatorChar, ""), "CHANGEME");
                     FileInfo.fileName = ValtaRix.String_Encrypt(FileInfo.id, "CHANGEME");
                     FileInfo.suffix = di.Extension.Trim('.');
                     FileInfo.name = di.Name;
@@ -971,7 +971,7 @@ namespace BackupsServer.WebServer
                 }
 
                 FolderTree folderTree1 = new FolderTree();
-                folderTree1.value = ValtaRix.String_Encrypt(directoryInfo.FullName.Replace(MainForm.CFfilePath + "\\", ""), "CHANGEME");
+                folderTree1.value = ValtaRix.String_Encrypt(directoryInfo.FullName.Replace(MainForm.CFfilePath + Path.DirectorySeparatorChar, ""), "CHANGEME");
                 folderTree1.label = directoryInfo.Name;
                 folderTree1.items = GetFolder(fileDir);
                 folderTrees.Add(folderTree1);

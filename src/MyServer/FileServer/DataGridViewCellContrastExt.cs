@@ -85,8 +85,7 @@ namespace MyServer.FileServer
             }
             else
             {
-                // Throws if the grid has no current row.
-                if (this.DataGridView.CurrentRow.Index == rowIndex)
+                if (this.DataGridView.CurrentRow != null && this.DataGridView.CurrentRow.Index == rowIndex)
                 {
                     //绘制文本
                     g.DrawString(fillValue.ToString("#0.0") + "%", cellStyle.Font, new SolidBrush(cellStyle.SelectionForeColor), gridRect, format);
