@@ -119,9 +119,12 @@ namespace BackupsServer.Tests
             Assert.True((bool)Api.Item(list, "pic.png")["isImg"]);
             Assert.False((bool)Api.Item(list, "song.mp3")["isImg"]);
 
-            var song = Fetch("GetFile", (string)Api.Item(list, "song.mp3")["url"]);
-            Assert.Equal("attachment", song.Content.Headers.ContentDisposition.DispositionType);
-            Assert.Equal(new byte[] { 1, 2, 3 }, song.Content.ReadAsByteArrayAsync().Result);
+            using (new FileStream(Path.Combine(dir, "song.mp3"), FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                var song = Fetch("GetFile", (string)Api.Item(list, "song.mp3")["url"]);
+                Assert.Equal("attachment", song.Content.Headers.ContentDisposition.DispositionType);
+                Assert.Equal(new byte[] { 1, 2, 3 }, song.Content.ReadAsByteArrayAsync().Result);
+            }
             Assert.Null(Fetch("GetFile", (string)Api.Item(list, "doc.txt")["url"]).Content.Headers.ContentDisposition);
             Assert.Equal("attachment", Fetch("DownloadFile", (string)Api.Item(list, "doc.txt")["url"]).Content.Headers.ContentDisposition.DispositionType);
 

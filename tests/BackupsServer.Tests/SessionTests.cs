@@ -106,6 +106,10 @@ namespace BackupsServer.Tests
             Api.AddUser(admin, name, 2);
             string user = Api.Login(name, "pw");
             Assert.False((bool)Api.Call("UserToken", user)["data"]);
+            foreach (string method in new[] { "users", "UsersId", "UsersSave", "UsersDelete", "UsersForbid", "UserSolve", "folderauths", "FolderAuthUpdata" })
+            {
+                Assert.Equal("非管理员", (string)Api.Call(method, user)["message"]);
+            }
 
             UserEntity entity = DbExtension.Tokens[admin];
             var payload = JsonConvert.DeserializeObject<Dictionary<string, object>>(JsonConvert.SerializeObject(new User_Token(entity.Id, entity.UserName, entity.Name, entity.Role)));

@@ -14,6 +14,8 @@ namespace BackupsServer.Tests
             string name = Api.NewName();
             string id = Api.AddUser(admin, name, 2);
             Assert.Equal(name, (string)Api.Call("UsersId", admin, "Id", id)["data"]["Name"]);
+            Assert.Null(Api.Call("UsersId", admin, "Id", id)["data"]["PassWord"]);
+            Assert.Null(Api.User(admin, name)["PassWord"]);
 
             var edit = new { UserName = name, Name = "新名字", Role = 1, isResetting = false };
             Assert.Equal(200, (int)Api.Call("UsersSave", admin, "Id", id, "ruleForm", JsonConvert.SerializeObject(edit))["resultCode"]);

@@ -28,6 +28,8 @@ namespace BackupsServer.WebServer
 
         //登录白名单
         public static List<string> whitelist = new List<string> { "login", "logout", "refreshtoken","GetImage", "GetFile", "DownloadFile" };
+        //仅管理员可用的接口
+        public static List<string> adminlist = new List<string> { "folderauths", "FolderAuthUpdata", "users", "UsersForbid", "UserSolve", "UsersDelete", "UsersId", "UsersSave" };
         //ppt的扩展名
         public static List<string> pptList = new List<string> { ".ppt", ".pptx" };
 
@@ -58,6 +60,11 @@ namespace BackupsServer.WebServer
                         return;
                     }
                     user_Token = (User_Token)result_Token.data;
+                    if (adminlist.Contains(Url) && user_Token.Role > 1)
+                    {
+                        responData(new Result(315, "非管理员", null), resp);
+                        return;
+                    }
                 }
                 switch (Url)
                 {
@@ -465,6 +472,7 @@ namespace BackupsServer.WebServer
             long total = UserEntity.Select.Count();
 
             DataTable dataTable = UserEntity.Select.Page(pageNumber, pageSize).ToDataTable();
+            dataTable.Columns.Remove("PassWord");
 
             var d = new Dictionary<string, object> { { "list", dataTable }, { "totalCount", total }, { "currPage", pageNumber } };
             result.resultCode = 200;
@@ -492,7 +500,9 @@ namespace BackupsServer.WebServer
                 return;
             }
             result.resultCode = 200;
-            result.data = userEntity;
+            Dictionary<string, object> user = JsonConvert.DeserializeObject<Dictionary<string, object>>(JsonConvert.SerializeObject(userEntity));
+            user.Remove("PassWord");
+            result.data = user;
             result.message = "获取成功";
             responData(result, resp);
 
@@ -618,7 +628,7 @@ namespace BackupsServer.WebServer
             bool isSuccess = userEntity.Update();
             if (!isSuccess)
             {
-                result.resultCode = 200;
+                result.resultCode = 315;
                 result.message = "密码修改失败";
 
 
@@ -781,9 +791,11 @@ namespace BackupsServer.WebServer
                 resp.Headers["Content-Disposition"] = "attachment; filename=" + HttpUtility.UrlEncode(name);
                 resp.ContentType = FileExtensionContentTypeProvider.Mappings[Path.GetExtension(files[0])];
 
-                System.IO.FileStream fileStream = fileInfo.Open(FileMode.OpenOrCreate);
-                fileStream.CopyTo(resp.OutputStream);
-                fileStream.Close();
+                using (System.IO.FileStream fileStream = fileInfo.OpenRead())
+                {
+                    fileStream.CopyTo(resp.OutputStream);
+                    fileStream.Close();
+                }
                 resp.Close();
                 return;
             }
@@ -996,6 +1008,8 @@ namespace BackupsServer.WebServer
                 result_Token.resultCode = 419;
                 result_Token.message = "系统异常";
                 result_Token.isValidate = false;
+                responData(result_Token, resp);
+                return;
             }
             //获取TOKEN
             string token = ValtaRix.FormatToString(tokens[0]);
@@ -1037,6 +1051,8 @@ namespace BackupsServer.WebServer
                 result_Token.resultCode = 419;
                 result_Token.message = "系统异常";
                 result_Token.isValidate = false;
+                responData(result_Token, resp);
+                return;
             }
             string token = ValtaRix.FormatToString(tokens[0]);
 
@@ -1273,9 +1289,11 @@ namespace BackupsServer.WebServer
                     rsp.AppendHeader("Access-Control-Allow-Headers", "Authorization,Content-Type,Accept,Origin,User-Agent,DNT,Cache-Control,X-Mx-ReqToken,X-Requested-With");
                     rsp.AppendHeader("Access-Control-Max-Age", "86400");
 
-                    System.IO.FileStream fileStream = System.IO.File.OpenRead(filePath);
-                    CopyStream(fileStream, output);
-                    fileStream.Close();
+                    using (System.IO.FileStream fileStream = System.IO.File.OpenRead(filePath))
+                    {
+                        CopyStream(fileStream, output);
+                        fileStream.Close();
+                    }
                     output.Close();
 
                 }
@@ -1308,11 +1326,13 @@ namespace BackupsServer.WebServer
                     rsp.AppendHeader("Access-Control-Allow-Headers", "Authorization,Content-Type,Accept,Origin,User-Agent,DNT,Cache-Control,X-Mx-ReqToken,X-Requested-With");
                     rsp.AppendHeader("Access-Control-Max-Age", "86400");
 
-                    System.IO.FileStream fileStream = fileInfo.OpenRead();
-                    fileStream.CopyTo(output);
-                    output.Close();
+                    using (System.IO.FileStream fileStream = fileInfo.OpenRead())
+                    {
+                        fileStream.CopyTo(output);
+                        output.Close();
 
-                    fileStream.Close();
+                        fileStream.Close();
+                    }
                 }
             }
             catch (Exception ex)

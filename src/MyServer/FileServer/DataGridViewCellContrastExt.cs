@@ -78,7 +78,10 @@ namespace MyServer.FileServer
             if (drawFillValue >= 0)
             {
                 //计算绘图区域
-                g.FillRectangle(new SolidBrush(Color.FromArgb(255, 189, 242)), cellBounds.X + 2, cellBounds.Y + 2, Convert.ToInt32((drawFillValue * cellBounds.Width) - 4), cellBounds.Height - 4);
+                using (Brush fillBrush = new SolidBrush(Color.FromArgb(255, 189, 242)))
+                {
+                    g.FillRectangle(fillBrush, cellBounds.X + 2, cellBounds.Y + 2, Convert.ToInt32((drawFillValue * cellBounds.Width) - 4), cellBounds.Height - 4);
+                }
 
                 //绘制文本
                 g.DrawString(fillValue.ToString() + "%", cellStyle.Font, backColorBrush, gridRect, format);
@@ -88,7 +91,10 @@ namespace MyServer.FileServer
                 if (this.DataGridView.CurrentRow != null && this.DataGridView.CurrentRow.Index == rowIndex)
                 {
                     //绘制文本
-                    g.DrawString(fillValue.ToString("#0.0") + "%", cellStyle.Font, new SolidBrush(cellStyle.SelectionForeColor), gridRect, format);
+                    using (Brush selectionBrush = new SolidBrush(cellStyle.SelectionForeColor))
+                    {
+                        g.DrawString(fillValue.ToString("#0.0") + "%", cellStyle.Font, selectionBrush, gridRect, format);
+                    }
                 }
                 else
                 {
@@ -97,6 +103,9 @@ namespace MyServer.FileServer
                 }
 
             }
+            gridBack.Dispose();
+            backColorBrush.Dispose();
+            format.Dispose();
         }
     }
 }

@@ -92,14 +92,16 @@ namespace MyServer.FileServer
                 memoryStream.Close();
                 requestStream.Write(array5, 0, array5.Length);
                 requestStream.Close();
-                HttpWebResponse httpWebResponse = httpWebRequest.GetResponse() as HttpWebResponse;
-                StreamReader streamReader = new StreamReader(httpWebResponse.GetResponseStream(), Encoding.UTF8);
-                string result = streamReader.ReadToEnd();
-                streamReader.Close();
-                memoryStream.Close();
-                httpWebResponse.Close();
-                httpWebRequest.Abort();
-                return result;
+                using (HttpWebResponse httpWebResponse = httpWebRequest.GetResponse() as HttpWebResponse)
+                using (StreamReader streamReader = new StreamReader(httpWebResponse.GetResponseStream(), Encoding.UTF8))
+                {
+                    string result = streamReader.ReadToEnd();
+                    streamReader.Close();
+                    memoryStream.Close();
+                    httpWebResponse.Close();
+                    httpWebRequest.Abort();
+                    return result;
+                }
             }
             catch (Exception)
             {
@@ -188,7 +190,9 @@ namespace MyServer.FileServer
                     fileStream.Close();
                     i++;
                 }
-                memoryStream.Write(array2, 0, array2.Length);
+                // 没有文件时字段已以CRLF结尾,结束分隔符不再前置CRLF
+                int skip = list.Count == 0 ? array3.Length : 0;
+                memoryStream.Write(array2, skip, array2.Length - skip);
                 httpWebRequest.ContentLength = memoryStream.Length;
                 Stream requestStream = httpWebRequest.GetRequestStream();
                 memoryStream.Position = 0L;
@@ -197,14 +201,16 @@ namespace MyServer.FileServer
                 memoryStream.Close();
                 requestStream.Write(array5, 0, array5.Length);
                 requestStream.Close();
-                HttpWebResponse httpWebResponse = httpWebRequest.GetResponse() as HttpWebResponse;
-                StreamReader streamReader = new StreamReader(httpWebResponse.GetResponseStream(), Encoding.UTF8);
-                string result = streamReader.ReadToEnd();
-                streamReader.Close();
-                memoryStream.Close();
-                httpWebResponse.Close();
-                httpWebRequest.Abort();
-                return result;
+                using (HttpWebResponse httpWebResponse = httpWebRequest.GetResponse() as HttpWebResponse)
+                using (StreamReader streamReader = new StreamReader(httpWebResponse.GetResponseStream(), Encoding.UTF8))
+                {
+                    string result = streamReader.ReadToEnd();
+                    streamReader.Close();
+                    memoryStream.Close();
+                    httpWebResponse.Close();
+                    httpWebRequest.Abort();
+                    return result;
+                }
             }
             catch (Exception)
             {
@@ -253,13 +259,15 @@ namespace MyServer.FileServer
                 newStream.Flush();
                 newStream.Close();
 
-                HttpWebResponse myResponse = (HttpWebResponse)myRequest.GetResponse();
-                Stream receiveStream = myResponse.GetResponseStream();
-                StreamReader readStream = new StreamReader(receiveStream, Encoding.GetEncoding("UTF-8"));
-                out_str.Append(readStream.ReadToEnd());
-                readStream.Close();
-                receiveStream.Close();
-                myResponse.Close();
+                using (HttpWebResponse myResponse = (HttpWebResponse)myRequest.GetResponse())
+                using (Stream receiveStream = myResponse.GetResponseStream())
+                using (StreamReader readStream = new StreamReader(receiveStream, Encoding.GetEncoding("UTF-8")))
+                {
+                    out_str.Append(readStream.ReadToEnd());
+                    readStream.Close();
+                    receiveStream.Close();
+                    myResponse.Close();
+                }
 
                 myRequest.Abort();
 
