@@ -9,9 +9,9 @@ using System.Windows.Forms;
 
 namespace MyServer.FileServer
 {
-    //
-    // 摘要:
-    //     HTTP请求工具类
+    /// <summary>
+    /// HTTP请求工具类
+    /// </summary>
     public static class HTTPUtil
     {
         /// <summary>
@@ -29,8 +29,8 @@ namespace MyServer.FileServer
                 httpWebRequest.Method = "POST";
                 // The boundary is the current tick count in hex, for example 16 hex digits. It
                 // only has to be absent from the body, and it is regenerated for every request.
-                string text = DateTime.Now.Ticks.ToString("X");
-                httpWebRequest.ContentType = "multipart/form-data;boundary=" + text;
+                string boundary = DateTime.Now.Ticks.ToString("X");
+                httpWebRequest.ContentType = "multipart/form-data;boundary=" + boundary;
                 if (headers != null && headers.Count > 0)
                 {
                     foreach (KeyValuePair<string, string> header in headers)
@@ -41,15 +41,14 @@ namespace MyServer.FileServer
                     }
                 }
 
-                byte[] array = Encoding.UTF8.GetBytes("--" + text + "\r\n");
+                byte[] beginBoundary = Encoding.UTF8.GetBytes("--" + boundary + "\r\n");
                 // The closing delimiter starts with CRLF. That CRLF ends the preceding binary
                 // part, so the file content must always be the last part written.
-                byte[] array2 = Encoding.UTF8.GetBytes("\r\n--" + text + "--\r\n");
-                byte[] array3 = Encoding.UTF8.GetBytes("\r\n");
+                byte[] endBoundary = Encoding.UTF8.GetBytes("\r\n--" + boundary + "--\r\n");
                 MemoryStream memoryStream = new MemoryStream();
                 // The template ends with CRLF, so each field's value is already terminated and the
                 // next "--boundary" begins on its own line.
-                string text2 = "Content-Disposition: form-data; name=\"{0}\"\r\n\r\n{1}\r\n";
+                string formdataTemplate = "Content-Disposition: form-data; name=\"{0}\"\r\n\r\n{1}\r\n";
                 if (pam != null && pam.Count > 0)
                 {
                     foreach (KeyValuePair<string, object> item in pam)
@@ -57,29 +56,22 @@ namespace MyServer.FileServer
                         // string.Format renders a null value as empty text and others through
                         // ToString. Values are not escaped, so a value containing the boundary
                         // line would split the part.
-                        string s = string.Format(text2, item.Key, item.Value);
-                        byte[] bytes = Encoding.UTF8.GetBytes(s);
-                        memoryStream.Write(array, 0, array.Length);
-                        memoryStream.Write(bytes, 0, bytes.Length);
+                        string formItem = string.Format(formdataTemplate, item.Key, item.Value);
+                        byte[] formItemBytes = Encoding.UTF8.GetBytes(formItem);
+                        memoryStream.Write(beginBoundary, 0, beginBoundary.Length);
+                        memoryStream.Write(formItemBytes, 0, formItemBytes.Length);
                     }
                 }
 
-                int num = 0;
-                string text3 = "文本分片上传";
-                string s2 = string.Format("Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: application/octet-stream\r\n\r\n", (object)"file", (object)text3);
-                byte[] bytes2 = Encoding.UTF8.GetBytes(s2);
-                if (num > 0)
-                {
-                    memoryStream.Write(array3, 0, array3.Length);
-                }
-
-                memoryStream.Write(array, 0, array.Length);
-                memoryStream.Write(bytes2, 0, bytes2.Length);
-                byte[] array4 = filesData;
+                string fileName = "文本分片上传";
+                string fileHeader = string.Format("Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: application/octet-stream\r\n\r\n", "file", fileName);
+                byte[] fileHeaderBytes = Encoding.UTF8.GetBytes(fileHeader);
+                memoryStream.Write(beginBoundary, 0, beginBoundary.Length);
+                memoryStream.Write(fileHeaderBytes, 0, fileHeaderBytes.Length);
                 // A null filesData throws at this point and makes the call return "". An empty
                 // array still sends an empty file part.
-                memoryStream.Write(array4, 0, array4.Length);
-                memoryStream.Write(array2, 0, array2.Length);
+                memoryStream.Write(filesData, 0, filesData.Length);
+                memoryStream.Write(endBoundary, 0, endBoundary.Length);
                 // ContentLength must be set before GetRequestStream. The whole body is buffered
                 // first so its exact byte count is known.
                 httpWebRequest.ContentLength = memoryStream.Length;
@@ -87,10 +79,10 @@ namespace MyServer.FileServer
                 memoryStream.Position = 0L;
                 // The entire body, including file contents, is held twice in memory here, so
                 // upload size is bounded by available memory.
-                byte[] array5 = new byte[memoryStream.Length];
-                memoryStream.Read(array5, 0, array5.Length);
+                byte[] postBytes = new byte[memoryStream.Length];
+                memoryStream.Read(postBytes, 0, postBytes.Length);
                 memoryStream.Close();
-                requestStream.Write(array5, 0, array5.Length);
+                requestStream.Write(postBytes, 0, postBytes.Length);
                 requestStream.Close();
                 using (HttpWebResponse httpWebResponse = httpWebRequest.GetResponse() as HttpWebResponse)
                 using (StreamReader streamReader = new StreamReader(httpWebResponse.GetResponseStream(), Encoding.UTF8))
@@ -128,8 +120,8 @@ namespace MyServer.FileServer
                 httpWebRequest.CookieContainer = cookieContainer;
                 httpWebRequest.AllowAutoRedirect = true;
                 httpWebRequest.Method = "POST";
-                string text = DateTime.Now.Ticks.ToString("X");
-                httpWebRequest.ContentType = "multipart/form-data;boundary=" + text;
+                string boundary = DateTime.Now.Ticks.ToString("X");
+                httpWebRequest.ContentType = "multipart/form-data;boundary=" + boundary;
                 if (headers != null && headers.Count > 0)
                 {
                     foreach( KeyValuePair<string,string> header in headers)
@@ -137,52 +129,51 @@ namespace MyServer.FileServer
                         httpWebRequest.Headers.Add(header.Key, header.Value);
                     }
                 }
-                byte[] array = Encoding.UTF8.GetBytes("--" + text + "\r\n");
-                byte[] array2 = Encoding.UTF8.GetBytes("\r\n--" + text + "--\r\n");
-                byte[] array3 = Encoding.UTF8.GetBytes("\r\n");
+                byte[] beginBoundary = Encoding.UTF8.GetBytes("--" + boundary + "\r\n");
+                byte[] endBoundary = Encoding.UTF8.GetBytes("\r\n--" + boundary + "--\r\n");
+                byte[] newLine = Encoding.UTF8.GetBytes("\r\n");
                 MemoryStream memoryStream = new MemoryStream();
-                string text2 = "Content-Disposition: form-data; name=\"{0}\"\r\n\r\n{1}\r\n";
+                string formdataTemplate = "Content-Disposition: form-data; name=\"{0}\"\r\n\r\n{1}\r\n";
                 if (pam!=null && pam.Count > 0)
                 {
                     foreach (KeyValuePair<string, object> item in pam)
                     {
-                        string s = string.Format(text2, item.Key, item.Value);
-                        byte[] bytes = Encoding.UTF8.GetBytes(s);
-                        memoryStream.Write(array, 0, array.Length);
-                        memoryStream.Write(bytes, 0, bytes.Length);
+                        string formItem = string.Format(formdataTemplate, item.Key, item.Value);
+                        byte[] formItemBytes = Encoding.UTF8.GetBytes(formItem);
+                        memoryStream.Write(beginBoundary, 0, beginBoundary.Length);
+                        memoryStream.Write(formItemBytes, 0, formItemBytes.Length);
                     }
                 }
-                List<string> list = new List<string>();
-                string[] array4 = files;
-                foreach (string text6 in array4)
+                List<string> fileList = new List<string>();
+                foreach (string file in files)
                 {
                     // Paths that do not exist are dropped silently. If none exist, the body holds
                     // only the fields and the closing delimiter.
-                    if (File.Exists(text6))
+                    if (File.Exists(file))
                     {
-                        list.Add(text6);
+                        fileList.Add(file);
                     }
                 }
                 int i = 0;
-                foreach (string item2 in list)
+                foreach (string filePath in fileList)
                 {
-                    string name = new FileInfo(item2).Name;
+                    string name = new FileInfo(filePath).Name;
                     // All files share the field name "file". The filename comes from the path
                     // without directories.
-                    string s2 = string.Format("Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: application/octet-stream\r\n\r\n", "file", name);
-                    byte[] bytes2 = Encoding.UTF8.GetBytes(s2);
+                    string fileHeader = string.Format("Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: application/octet-stream\r\n\r\n", "file", name);
+                    byte[] fileHeaderBytes = Encoding.UTF8.GetBytes(fileHeader);
                     // From the second file on, a CRLF terminates the previous file's bytes before
                     // the next delimiter. The first part needs none because field parts already
                     // end in CRLF.
                     if (i > 0)
                     {
-                        memoryStream.Write(array3, 0, array3.Length);
+                        memoryStream.Write(newLine, 0, newLine.Length);
                     }
-                    memoryStream.Write(array, 0, array.Length);
-                    memoryStream.Write(bytes2, 0, bytes2.Length);
+                    memoryStream.Write(beginBoundary, 0, beginBoundary.Length);
+                    memoryStream.Write(fileHeaderBytes, 0, fileHeaderBytes.Length);
                     byte[] buffer = new byte[1024];
                     int count;
-                    FileStream fileStream = new FileStream(item2, FileMode.Open, FileAccess.Read);
+                    FileStream fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
                     while ((count = fileStream.Read(buffer, 0, buffer.Length)) != 0)
                     {
                         memoryStream.Write(buffer, 0, count);
@@ -191,15 +182,15 @@ namespace MyServer.FileServer
                     i++;
                 }
                 // 没有文件时字段已以CRLF结尾,结束分隔符不再前置CRLF
-                int skip = list.Count == 0 ? array3.Length : 0;
-                memoryStream.Write(array2, skip, array2.Length - skip);
+                int skip = fileList.Count == 0 ? newLine.Length : 0;
+                memoryStream.Write(endBoundary, skip, endBoundary.Length - skip);
                 httpWebRequest.ContentLength = memoryStream.Length;
                 Stream requestStream = httpWebRequest.GetRequestStream();
                 memoryStream.Position = 0L;
-                byte[] array5 = new byte[memoryStream.Length];
-                memoryStream.Read(array5, 0, array5.Length);
+                byte[] postBytes = new byte[memoryStream.Length];
+                memoryStream.Read(postBytes, 0, postBytes.Length);
                 memoryStream.Close();
-                requestStream.Write(array5, 0, array5.Length);
+                requestStream.Write(postBytes, 0, postBytes.Length);
                 requestStream.Close();
                 using (HttpWebResponse httpWebResponse = httpWebRequest.GetResponse() as HttpWebResponse)
                 using (StreamReader streamReader = new StreamReader(httpWebResponse.GetResponseStream(), Encoding.UTF8))
