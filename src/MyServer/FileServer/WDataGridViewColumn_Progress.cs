@@ -30,7 +30,6 @@ namespace MyServer.FileServer
         /// 默认构造函数
         /// </summary>
         public WDataGridViewCell_Progress()
-            : base()
         {
             this.ValueType = typeof(int);
         }
@@ -59,10 +58,9 @@ namespace MyServer.FileServer
             else
                 fillValue = 0;
             // Value is a percentage, so 50 gives 0.5 of the cell width.
-            float drawFillValue = (float)fillValue / 100;
+            float drawFillValue = fillValue / 100;
 
-            Brush gridBack = new SolidBrush(cellStyle.BackColor);
-            Brush backColorBrush = new SolidBrush(cellStyle.ForeColor);
+            Brush foreColorBrush = new SolidBrush(cellStyle.ForeColor);
 
             // ContentForeground is masked out so the base draws only background and borders under
             // the bar.
@@ -84,7 +82,7 @@ namespace MyServer.FileServer
                 }
 
                 //绘制文本
-                g.DrawString(fillValue.ToString() + "%", cellStyle.Font, backColorBrush, gridRect, format);
+                g.DrawString(fillValue.ToString() + "%", cellStyle.Font, foreColorBrush, gridRect, format);
             }
             else
             {
@@ -99,12 +97,11 @@ namespace MyServer.FileServer
                 else
                 {
                     //绘制文本
-                    g.DrawString(fillValue.ToString("#0.0") + "%", cellStyle.Font, backColorBrush, gridRect, format);
+                    g.DrawString(fillValue.ToString("#0.0") + "%", cellStyle.Font, foreColorBrush, gridRect, format);
                 }
 
             }
-            gridBack.Dispose();
-            backColorBrush.Dispose();
+            foreColorBrush.Dispose();
             format.Dispose();
         }
     }
