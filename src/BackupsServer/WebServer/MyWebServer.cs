@@ -156,7 +156,6 @@ namespace BackupsServer.WebServer
             fileRecord.Computer = computer;
             fileRecord.FileName = fileName;
             fileRecord.FileSize = fileSize;
-            fileRecord.FileSize = fileSize;
             fileRecord.FilePath = filePath;
             fileRecord.Save();
         }
@@ -887,20 +886,20 @@ namespace BackupsServer.WebServer
             foreach (string dir in dirs)
             {
                 DirectoryInfo di = new DirectoryInfo(dir);
-                FolderOrFile FileInfo = new FolderOrFile();
+                FolderOrFile folderOrFile = new FolderOrFile();
                 // 组装文件ID
-                FileInfo.id = ValtaRix.String_Encrypt(di.FullName.Replace(MainForm.CFfilePath + Path.DirectorySeparatorChar, ""), "CHANGEME");
-                FileInfo.name = di.Name;
+                folderOrFile.id = ValtaRix.String_Encrypt(di.FullName.Replace(MainForm.CFfilePath + Path.DirectorySeparatorChar, ""), "CHANGEME");
+                folderOrFile.name = di.Name;
                 // 如果是文件夹，返回true
-                FileInfo.isDir = true;
-                FileInfo.type = "dir";
+                folderOrFile.isDir = true;
+                folderOrFile.type = "dir";
 
-                if (!FileInfo.name.Contains(BackfolderStr))
+                if (!folderOrFile.name.Contains(BackfolderStr))
                 {
                     //验证文件夹权限
-                    if (AuthPower(user, FileInfo.id))
+                    if (AuthPower(user, folderOrFile.id))
                     {
-                        folders.Add(FileInfo);
+                        folders.Add(folderOrFile);
                     }
                 }
 
@@ -911,29 +910,29 @@ namespace BackupsServer.WebServer
                 string[] Files = Directory.GetFiles(path);
                 foreach (string file in Files)
                 {
-                    FileInfo di = new FileInfo(file);
-                    FolderOrFile FileInfo = new FolderOrFile();
+                    FileInfo fileInfo = new FileInfo(file);
+                    FolderOrFile folderOrFile = new FolderOrFile();
                     // 组装文件ID
-                    FileInfo.id = ValtaRix.String_Encrypt(di.FullName.Replace(MainForm.CFfilePath + Path.DirectorySeparatorChar, ""), "CHANGEME");
-                    FileInfo.fileName = ValtaRix.String_Encrypt(FileInfo.id, "CHANGEME");
-                    FileInfo.suffix = di.Extension.Trim('.');
-                    FileInfo.name = di.Name;
-                    FileInfo.isImg = IsRealImage(file);
-                    FileInfo.parentId = ValtaRix.String_Encrypt(di.DirectoryName, "CHANGEME");
-                    if (FileInfo.isImg)
+                    folderOrFile.id = ValtaRix.String_Encrypt(fileInfo.FullName.Replace(MainForm.CFfilePath + Path.DirectorySeparatorChar, ""), "CHANGEME");
+                    folderOrFile.fileName = ValtaRix.String_Encrypt(folderOrFile.id, "CHANGEME");
+                    folderOrFile.suffix = fileInfo.Extension.Trim('.');
+                    folderOrFile.name = fileInfo.Name;
+                    folderOrFile.isImg = IsRealImage(file);
+                    folderOrFile.parentId = ValtaRix.String_Encrypt(fileInfo.DirectoryName, "CHANGEME");
+                    if (folderOrFile.isImg)
                     {
-                        string picInfo = JsonConvert.SerializeObject(new Dictionary<string, string> { { "fileName", FileInfo.fileName }, { "parentId", FileInfo.parentId }, { "token", user.token } });
-                        FileInfo.url = "file=" + ValtaRix.String_Encrypt(picInfo, "CHANGEME");
+                        string picInfo = JsonConvert.SerializeObject(new Dictionary<string, string> { { "fileName", folderOrFile.fileName }, { "parentId", folderOrFile.parentId }, { "token", user.token } });
+                        folderOrFile.url = "file=" + ValtaRix.String_Encrypt(picInfo, "CHANGEME");
                     }
-                    if (!FileInfo.isImg)
+                    if (!folderOrFile.isImg)
                     {
-                        string picInfo = JsonConvert.SerializeObject(new Dictionary<string, string> { { "fileName", FileInfo.fileName }, { "parentId", FileInfo.parentId }, { "token", user.token } });
-                        FileInfo.url = "file=" + ValtaRix.String_Encrypt(picInfo, "CHANGEME");
+                        string picInfo = JsonConvert.SerializeObject(new Dictionary<string, string> { { "fileName", folderOrFile.fileName }, { "parentId", folderOrFile.parentId }, { "token", user.token } });
+                        folderOrFile.url = "file=" + ValtaRix.String_Encrypt(picInfo, "CHANGEME");
                     }
-                    FileInfo.type = di.Extension.Trim('.');
-                    FileInfo.size = di.Length;
-                    FileInfo.putTime = di.CreationTime.ToString("yyyy-MM-dd HH:mm:ss");
-                    folders.Add(FileInfo);
+                    folderOrFile.type = fileInfo.Extension.Trim('.');
+                    folderOrFile.size = fileInfo.Length;
+                    folderOrFile.putTime = fileInfo.CreationTime.ToString("yyyy-MM-dd HH:mm:ss");
+                    folders.Add(folderOrFile);
 
                 }
             }
